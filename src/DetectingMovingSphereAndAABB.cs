@@ -170,7 +170,7 @@ public class DetectingMovingSphereAndAABB : MonoBehaviour
             // The capsule is split into its two end spheres and its cylinder, and the earliest
             // part hit wins.
             Fix64[] ts = new Fix64[3];
-            VecFixed3[] qs = new VecFixed3[3];
+            VecFixed3[] qs = { VecFixed3.zero, VecFixed3.zero, VecFixed3.zero };
             int n0 = IntersectSegSphere(seg.start, seg.end, a, r, ref ts[0], ref qs[0]);
             int n1 = IntersectSegSphere(seg.start, seg.end, b, r, ref ts[1], ref qs[1]);
             int n2 = IntersectSegmentCylinder(seg.start, seg.end, a, b, r, ref ts[2], ref qs[2]);
@@ -192,7 +192,7 @@ public class DetectingMovingSphereAndAABB : MonoBehaviour
             }
 
             // If no part reports a hit, i stays -1 and the cylinder branch uses qs[2] as it was
-            // never set.
+            // first set, the zero vector.
             if (i == 0)
             {
                 cd.normalVector = (qs[0] - a).Normalized();

@@ -9,6 +9,10 @@ public class GoToGame : MonoBehaviour
 
     public void ToTheGame()
     {
+        SceneData.AIMatch = false;
+        SceneData.gracefulDisconnect = false;
+        new RealTimePong().StartMatchmaking(RoomReadyCallback);
+        StartCoroutine(AIMatchTimeout());
     }
 
     private IEnumerator AIMatchTimeout()

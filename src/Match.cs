@@ -206,6 +206,7 @@ public class Match : CollisionDetector {
 
 		if (!pointEnded) {
 			if (endOfGame) {
+				((ScoreCounter)FindObjectOfType(typeof(ScoreCounter))).IncScore(winner.isMaster ? 0 : 1);
 				server.StartNewGame();
 				receiver.StartNewGame();
 				Pause(5, SwitchServe);

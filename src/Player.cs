@@ -480,7 +480,7 @@ public class Player : LockStepObject {
 
 	private Fix64 AIHitAngle() {
 
-		if (ball.state == TennisBall.States.Toss) {
+		if (ball.state == TennisBall.States.ServeToss) {
 			currentMotion = Player.MotionState.Toss;
 			return ServeTossAngle ();
 		} else {
@@ -626,7 +626,7 @@ public class Player : LockStepObject {
 	private Fix64 InputHitAngle() {
 		Debug.Log ("............................ " + m_lastFramerate);
 
-		if (ball.state == TennisBall.States.Toss) {
+		if (ball.state == TennisBall.States.ServeToss) {
 			currentMotion = Player.MotionState.Toss;
 			return ServeTossAngle ();
 		} else if (ball.state == TennisBall.States.ServeHit) {

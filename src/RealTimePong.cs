@@ -15,6 +15,11 @@ public class RealTimePong : RealTimeCommunicator {
 		Send(controls);
 	}
 
-	public void OnRealTimeMessageReceived(bool isReliable, string senderId, byte[] data) {
+	/// <summary>
+	/// A packet is "tick;action", the opponent's action for that tick.
+	/// </summary>
+	public override void OnRealTimeMessageReceived(bool isReliable, string senderId, byte[] data) {
+		string[] packet = System.Text.Encoding.UTF8.GetString(data).Split(new char[] {';'}, 2);
+		Controller.SetNetworkAction(int.Parse(packet[0]), packet[1]);
 	}
 }

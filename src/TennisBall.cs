@@ -565,7 +565,7 @@ public class TennisBall : LockStepObject
                 }
                 else if (state != States.InnerCourtCollidedTwice)
                 {
-                    match.EndPoint(false);
+                    match.EndPoint(false, null);
                     
                 }
             }

@@ -1,0 +1,5 @@
+// Stand-in for DOTween: the game only names the DG.Tweening namespace and calls nothing in it.
+namespace DG.Tweening
+{
+    internal static class DOTween { }
+}
