@@ -46,10 +46,6 @@ public static class Scenes
 
     public static void BuildLobby()
     {
-        Make("Coins").AddComponent<Text>().gameObject.AddComponent<CoinsCounter>();
-        Make("Timer").AddComponent<Text>().gameObject.AddComponent<Timer>();
-        Make("Store").AddComponent<MarketOption>();
-
         GameObject menu = Window("MainMenu", "Main menu: play, buy <itemId>, quit");
         GameObject loading = Window("LoadingCanvas", "Loading...");
         GameObject pot = Window("CoinsInThePot", "Coins in the pot");
@@ -69,6 +65,9 @@ public static class Scenes
         StartGame startGame = lobby.AddComponent<StartGame>();
         lobby.AddComponent<ConnectionLostHandler>().StartGameScript = startGame;
         lobby.AddComponent<GoToGame>().CoinsPotCanvas = pot;
+        Make("Coins").AddComponent<Text>().gameObject.AddComponent<CoinsCounter>();
+        Make("Timer").AddComponent<Text>().gameObject.AddComponent<Timer>();
+        Make("Store").AddComponent<MarketOption>();
     }
 
     private static GameObject Box(string name, float x, float y, float z, float sizeX, float sizeY, float sizeZ)

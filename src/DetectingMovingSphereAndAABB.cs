@@ -215,6 +215,7 @@ public class DetectingMovingSphereAndAABB : MonoBehaviour
                 cd.pointOfColllision = qs[2];
                 cd.timeOfCollision = ts[2];
             }
+            t = cd.timeOfCollision;
             return cd;
         }
         return cd;

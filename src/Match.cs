@@ -161,8 +161,15 @@ public class Match : CollisionDetector {
 		StartCoroutine(Wait (duration, method));
 	}
 	
+	/// <summary>
+	/// The duration is counted in lockstep ticks, at least one, so both peers run the method on the
+	/// same tick however long either of them stalls.
+	/// </summary>
 	private IEnumerator Wait(float duration, System.Action method) {
-		yield return new WaitForSeconds(duration);
+		int endTick = LockStepReactor.Instance.Ticks + (int)System.Math.Ceiling(duration * (float)TennisBall.CYCLES);
+		while (LockStepReactor.Instance.Ticks < endTick) {
+			yield return null;
+		}
 		
 		// A null callback is allowed and only produces the delay.
 		if (method!=null) {

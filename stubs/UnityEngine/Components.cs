@@ -47,7 +47,7 @@ namespace UnityEngine
             set { if (value != shown) { shown = value; if (gameObject.activeInHierarchy) Show(); } }
         }
 
-        public void Show() { Console.WriteLine("[" + name + "] " + shown); }
+        public void Show() { if (!string.IsNullOrEmpty(shown)) Console.WriteLine("[" + name + "] " + shown); }
     }
 
     public class AnimationClip : Object
@@ -149,7 +149,7 @@ namespace UnityEngine
                 set { if (value != shown) { shown = value; if (gameObject.activeInHierarchy) Show(); } }
             }
 
-            public void Show() { Console.WriteLine("[" + name + "] " + shown); }
+            public void Show() { if (!string.IsNullOrEmpty(shown)) Console.WriteLine("[" + name + "] " + shown); }
         }
 
         public class RawImage : Behaviour
