@@ -64,16 +64,17 @@ public class MatchTests
         Assert.Equal(string.Empty, controller.GetNetworkAction(8));
 
         Player user = Host.Find<Match>().masterPlayer.GetComponent<Player>();
+        Host.Capture(() => Host.RunUntil(() => user.gameObject.activeSelf, 10));
         Input.touches = new[] { new Touch { phase = TouchPhase.Began, position = new Vector2(0, 0) } };
         user.SendMessage("Update");
         Input.touches = new[] { new Touch { phase = TouchPhase.Ended, position = new Vector2(30, 200) } };
         user.SendMessage("Update");
-        controller.UpdateUserInput(3);
+        controller.UpdateUserInput(1000);
         user.ignoreInput = true;
-        controller.UpdateUserInput(3);
-        controller.UpdateUserInput(4);
-        Assert.StartsWith("30:200:", controller.GetUserAction(3));
-        Assert.Equal("0:0:0:0", controller.GetUserAction(4));
+        controller.UpdateUserInput(1000);
+        controller.UpdateUserInput(1001);
+        Assert.StartsWith("30:200:", controller.GetUserAction(1000));
+        Assert.Equal("0:0:0:0", controller.GetUserAction(1001));
 
         controller.UpdateCurrentControls(7);
         Assert.Equal("1.5:20:3:4", controller.CurrentNetworkActions);

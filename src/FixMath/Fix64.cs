@@ -7,7 +7,7 @@ namespace FixMath.NET
     /// A signed fixed-point number: a long holding 32 fraction bits. Every operation is integer
     /// arithmetic, so every machine computes the same bits.
     /// </summary>
-    public struct Fix64 : IComparable<Fix64>, IEquatable<Fix64>
+    public struct Fix64 : IComparable<Fix64>
     {
         private const int FractionBits = 32;
         private const long OneRaw = 1L << FractionBits;
@@ -69,7 +69,6 @@ namespace FixMath.NET
         public static bool operator >=(Fix64 a, Fix64 b) { return a.raw >= b.raw; }
 
         public int CompareTo(Fix64 other) { return raw.CompareTo(other.raw); }
-        public bool Equals(Fix64 other) { return raw == other.raw; }
         public override bool Equals(object obj) { return obj is Fix64 && ((Fix64)obj).raw == raw; }
         public override int GetHashCode() { return raw.GetHashCode(); }
 

@@ -50,7 +50,6 @@ namespace FixMath.NET
 
         public VecFixed3 Clone() { return new VecFixed3(x, y, z); }
         public Vector3 ToVector3() { return new Vector3((float)x, (float)y, (float)z); }
-        public override string ToString() { return "(" + x + ", " + y + ", " + z + ")"; }
 
         public static Fix64 min(Fix64 a, Fix64 b) { return a < b ? a : b; }
         public static Fix64 max(Fix64 a, Fix64 b) { return a > b ? a : b; }

@@ -24,7 +24,7 @@ namespace UnityEngine
     public class Renderer : Behaviour
     {
         private Material shared;
-        public Material material { get { return shared ?? (shared = new Material()); } set { shared = value; } }
+        public Material material { get { return shared ?? (shared = new Material()); } }
     }
 
     public class MeshRenderer : Renderer { }

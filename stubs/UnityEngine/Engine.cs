@@ -32,7 +32,6 @@ namespace UnityEngine
             return (Object[])result;
         }
 
-        public override string ToString() { return name; }
     }
 
     public class Component : Object
@@ -109,9 +108,10 @@ namespace UnityEngine
             return components.OfType<T>().Concat(transform.children.SelectMany(c => c.gameObject.GetComponentsInChildren<T>())).ToArray();
         }
 
-        /// <summary>Calls the named method, private ones too, on every script of this object.</summary>
+        /// <summary>Calls the named method, private ones too, on every script of this object while it is active.</summary>
         public void SendMessage(string methodName, object value = null)
         {
+            if (!activeInHierarchy) return;
             foreach (MonoBehaviour script in components.OfType<MonoBehaviour>().ToList()) Engine.Call(script, methodName, value);
         }
 
@@ -166,7 +166,6 @@ namespace UnityEngine
         /// <summary>Game time runs this many times faster than real time; 0 runs frames as fast as they come.</summary>
         public static float Speed = 1;
         public static int LoadedLevel { get; private set; } = -1;
-        public static long Frame { get; private set; }
 
         internal class Repeating { public MonoBehaviour owner; public string method; public double next; public float rate; }
         private class Routine { public MonoBehaviour owner; public Stack<IEnumerator> stack = new Stack<IEnumerator>(); public double resumeAt; }
@@ -177,12 +176,13 @@ namespace UnityEngine
         public static void Post(Action action) { posted.Enqueue(action); }
         public static void Quit() { quit = true; }
 
-        public static void Run(Func<bool> until = null)
+        /// <summary>Runs frames at the speed set until Quit.</summary>
+        public static void Run()
         {
             quit = false;
             Stopwatch clock = Stopwatch.StartNew();
             long frames = 0;
-            while (!quit && (until == null || !until()))
+            while (!quit)
             {
                 Step();
                 frames++;
@@ -208,7 +208,6 @@ namespace UnityEngine
             foreach (MonoBehaviour script in Scripts()) Call(script, "FixedUpdate", null);
             foreach (MonoBehaviour script in Scripts()) Call(script, "Update", null);
             Time.now += FixedStep;
-            Frame++;
             foreach (Routine routine in routines.ToList())
             {
                 if (routine.owner.gameObject.activeInHierarchy && Time.now >= routine.resumeAt && !Advance(routine)) routines.Remove(routine);
