@@ -45,6 +45,14 @@ public class GenericItems
 	private const string OutOfCoinsTime = "outOfCoinsTime";
 	private readonly Dictionary<string, string> items = new Dictionary<string, string>();
 
+	/// <summary>
+	/// A new saved game starts its refill clock now; a loaded one keeps its own.
+	/// </summary>
+	public GenericItems()
+	{
+		SetOutOfCoinsTime(DateTime.Now);
+	}
+
 	public int GetItem(string name)
 	{
 		string value;
@@ -58,8 +66,7 @@ public class GenericItems
 
 	public DateTime GetOutOfCoinsTime()
 	{
-		string value;
-		return items.TryGetValue(OutOfCoinsTime, out value) ? DateTime.Parse(value, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind) : DateTime.MinValue;
+		return DateTime.Parse(items[OutOfCoinsTime], CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
 	}
 
 	public void SetOutOfCoinsTime(DateTime time)
