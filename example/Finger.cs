@@ -13,7 +13,7 @@ public class Finger : MonoBehaviour
 
     public TennisBall ball;
     public Player[] players;
-    public Vector2 swipe = new Vector2(40, 240);
+    public Vector2 swipe;
     private int frame = -1;
     private int cooldown;
     private float direction;

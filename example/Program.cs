@@ -12,8 +12,11 @@ public static class Program
     public static void Main()
     {
         Engine.Speed = float.Parse(Setting("TENNIS_SPEED") ?? "1", CultureInfo.InvariantCulture);
-        string[] swipe = (Setting("TENNIS_SWIPE") ?? "40,240").Split(',');
-        Scenes.Swipe = new Vector2(float.Parse(swipe[0], CultureInfo.InvariantCulture), float.Parse(swipe[1], CultureInfo.InvariantCulture));
+        if (Setting("TENNIS_SWIPE") != null)
+        {
+            string[] swipe = Setting("TENNIS_SWIPE").Split(',');
+            Scenes.Swipe = new Vector2(float.Parse(swipe[0], CultureInfo.InvariantCulture), float.Parse(swipe[1], CultureInfo.InvariantCulture));
+        }
         SceneData.myName = Setting("TENNIS_PLAYER_NAME") ?? SceneData.myName;
         SceneData.myAvatar = Setting("TENNIS_AVATAR") ?? SceneData.myAvatar;
         SceneData.oppAvatar = Setting("TENNIS_AI_AVATAR") ?? SceneData.oppAvatar;
