@@ -38,16 +38,27 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
-    public class TextMesh : Component, IShown
+    /// <summary>The text of a TextMesh or a UI Text: written out when it changes while in view.</summary>
+    internal class ShownText
     {
-        private string shown;
-        public string text
+        private string value;
+        public string Get() { return value; }
+
+        public void Set(Component owner, string text)
         {
-            get { return shown; }
-            set { if (value != shown) { shown = value; if (gameObject.activeInHierarchy) Show(); } }
+            if (text == value) return;
+            value = text;
+            if (owner.gameObject.activeInHierarchy) Show(owner);
         }
 
-        public void Show() { if (!string.IsNullOrEmpty(shown)) Console.WriteLine("[" + name + "] " + shown); }
+        public void Show(Component owner) { if (!string.IsNullOrEmpty(value)) Console.WriteLine("[" + owner.name + "] " + value); }
+    }
+
+    public class TextMesh : Component, IShown
+    {
+        private readonly ShownText shown = new ShownText();
+        public string text { get { return shown.Get(); } set { shown.Set(this, value); } }
+        public void Show() { shown.Show(this); }
     }
 
     public class AnimationClip : Object
@@ -142,14 +153,9 @@ namespace UnityEngine
     {
         public class Text : Behaviour, IShown
         {
-            private string shown;
-            public string text
-            {
-                get { return shown; }
-                set { if (value != shown) { shown = value; if (gameObject.activeInHierarchy) Show(); } }
-            }
-
-            public void Show() { if (!string.IsNullOrEmpty(shown)) Console.WriteLine("[" + name + "] " + shown); }
+            private readonly ShownText shown = new ShownText();
+            public string text { get { return shown.Get(); } set { shown.Set(this, value); } }
+            public void Show() { shown.Show(this); }
         }
 
         public class RawImage : Behaviour
