@@ -6,9 +6,12 @@ using UnityEngine;
 /// </summary>
 public class Body : MonoBehaviour
 {
+	private NTransform cached;
+
+	// Read many times a tick by the sweeps, so it is looked up once.
 	protected NTransform nTransform
 	{
-		get { return GetComponent<NTransform>(); }
+		get { return cached ?? (cached = GetComponent<NTransform>()); }
 	}
 
 	public void MoveToOldPosition(VecFixed3 normal)
