@@ -85,8 +85,7 @@ namespace GooglePlayGames.BasicApi.Multiplayer
                 {
                     try
                     {
-                        r.server = new TcpListener(address);
-                        r.server.Start();
+                        lock (r) { if (r.left) continue; r.server = new TcpListener(address); r.server.Start(); }
                         r.peer = r.server.AcceptTcpClient();
                         r.server.Stop();
                     }
@@ -110,6 +109,7 @@ namespace GooglePlayGames.BasicApi.Multiplayer
             }
             catch (Exception)
             {
+                if (r.other == null) { r.peer.Close(); r.peer = null; Join(r); return; } // no handshake: look again
                 Engine.Post(() => { if (!r.left) r.listener.OnParticipantLeft(r.other); });
             }
         }
@@ -126,8 +126,7 @@ namespace GooglePlayGames.BasicApi.Multiplayer
         {
             Room r = room;
             if (r == null) return;
-            r.left = true;
-            if (r.server != null) r.server.Stop();
+            lock (r) { r.left = true; if (r.server != null) r.server.Stop(); }
             if (r.peer != null) r.peer.Close();
             room = null;
         }

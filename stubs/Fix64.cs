@@ -1,3 +1,5 @@
+// Stand-in for FixMath.NET's Fix64, which no registry serves: a signed 32.32 fixed-point number
+// with the operations the game calls.
 using System;
 using System.Globalization;
 
