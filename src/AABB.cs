@@ -10,7 +10,8 @@ public class AABB
 
 	public AABB(BoxBody box)
 	{
-		min = new VecFixed3(box.Min[0], box.Min[1], box.Min[2]);
-		max = new VecFixed3(box.Max[0], box.Max[1], box.Max[2]);
+		Fix64[] low = box.Min, high = box.Max;
+		min = new VecFixed3(low[0], low[1], low[2]);
+		max = new VecFixed3(high[0], high[1], high[2]);
 	}
 }
