@@ -78,18 +78,18 @@ public class DetectingMovingSphereAndAABB : MonoBehaviour
             if (res1._isCollided)//检测移动线和胶囊体
             {
                 // t is overwritten by every capsule call, so the earliest hit is tracked in _t2
-                // and written back afterwards.
+                // and written back afterwards; only an earlier hit takes the contact point.
                 _t2 = VecFixed3.min(t, _t2);
                 res.pointOfColllision = res1.pointOfColllision;
             }
             CollisionData res2 = IntersectSegmentCapsule(c, Corner(b, v), Corner(b, v ^ 2), r, ref t);
-            if (res2._isCollided)
+            if (res2._isCollided && t < _t2)
             {
                 _t2 = VecFixed3.min(t, _t2);
                 res.pointOfColllision = res2.pointOfColllision;
             }
             CollisionData res3 = IntersectSegmentCapsule(c, Corner(b, v), Corner(b, v ^ 4), r, ref t);
-            if (res3._isCollided)
+            if (res3._isCollided && t < _t2)
             {
                 _t2 = VecFixed3.min(t, _t2);
                 res.pointOfColllision = res3.pointOfColllision;
@@ -415,6 +415,9 @@ public class DetectingMovingSphereAndAABB : MonoBehaviour
             return 0;
         }
         t = (-b - Fix64.Sqrt(discr)) / a;
+        // k < 0 means sa already lies within the radius, so the segment is in the cylinder from
+        // its start.
+        if (t < Fix64.Zero && k < Fix64.Zero) t = Fix64.Zero;
         if (t < Fix64.Zero || t > Fix64.One)
         {
             return 0;

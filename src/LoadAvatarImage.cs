@@ -32,6 +32,7 @@ public class LoadAvatarImage : MonoBehaviour
         yield return www;
         System.Console.Write("LOADED avatar: " + avatar);
         image.texture = www.texture;
+        www.Dispose();
       }
     }
 }

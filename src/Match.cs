@@ -115,8 +115,11 @@ public class Match : CollisionDetector {
 			// Both peers pick the greater of the two ids, so each side seeds the same string
 			// whichever id is its own.
 			var seedString = SceneData.myId.CompareTo(SceneData.opponentId) > 0 ? SceneData.myId : SceneData.opponentId;
-			randomizer = new Randomizer(seedString.GetHashCode());
-			Debug.Log("Randomizer Seed : " + seedString.GetHashCode());
+			// string.GetHashCode differs between runtimes, so the seed is hashed from the characters.
+			int seed = 0;
+			foreach (char ch in seedString) seed = unchecked(seed * 31 + ch);
+			randomizer = new Randomizer(seed);
+			Debug.Log("Randomizer Seed : " + seed);
 		} else {
 			int tmpVal = (int) Mathf.FloorToInt(Random.value * 100000);
 			randomizer = new Randomizer(tmpVal);

@@ -110,7 +110,7 @@ public class TennisBall : LockStepObject
 
 		if (!hitter.HasMissed() && !match.pointEnded)
 		{
-            source.PlayOneShot(serveSound, 1.0f);  //play the ball Hit sound
+            source.PlayOneShot(shootSound, 1.0f);  //play the ball Hit sound
 
             Fix64 hitAngle = hitter.GetHittingAngle();
             // Shot length in ticks, rounded up; speed 2 gives ceil(50/2)=25 ticks.

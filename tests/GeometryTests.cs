@@ -52,6 +52,13 @@ public class GeometryTests
 
         Assert.False(Sweep(new Vector3(-3, 1.45f, 1.45f), new Vector3(0, 1.45f, 1.45f), out t)._isCollided);
         Assert.False(Sweep(new Vector3(-3, 0, 0), new Vector3(-2, 0, 0), out t)._isCollided);
+
+        // Already overlapping the edge: the contact is where the sweep starts.
+        hit = Sweep(new Vector3(1.2f, 1.2f, 0), new Vector3(1.1f, 1.1f, 0), out t);
+        Assert.True(hit._isCollided);
+        Near(0, hit.timeOfCollision);
+        Near(1.2, hit.pointOfColllision.x);
+        Near(System.Math.Sqrt(0.5), hit.normalVector.y);
     }
 
     [Fact]
@@ -65,6 +72,12 @@ public class GeometryTests
         Near(expected, t);
         Near(1 / System.Math.Sqrt(3), hit.normalVector.x);
         Near(1 / System.Math.Sqrt(3), hit.normalVector.z);
+
+        // The x edge is reached first, the y and z edges later through the corner sphere: the
+        // contact point is the sphere's centre at the earliest time.
+        hit = Sweep(new Vector3(3, 2, 3), new Vector3(0, 1.2f, 0.5f), out t);
+        Near((11.6 - System.Math.Sqrt(3.65)) / 13.78, t);
+        Near(3 - 3 * (11.6 - System.Math.Sqrt(3.65)) / 13.78, hit.pointOfColllision.x);
     }
 
     [Fact]

@@ -107,7 +107,7 @@ namespace UnityEngine
     }
 
     /// <summary>Reads a file address, a plain path, or an http address on this machine's loopback.</summary>
-    public class WWW
+    public class WWW : IDisposable
     {
         public readonly string url;
         public readonly string error;
@@ -128,6 +128,9 @@ namespace UnityEngine
         }
 
         public Texture2D texture { get { return new Texture2D { name = url, data = data ?? new byte[0] }; } }
+
+        /// <summary>The bytes here are managed memory, so there is nothing to release.</summary>
+        public void Dispose() { }
     }
 
     public static class Social
