@@ -76,8 +76,9 @@ public class GeometryTests
         // The x edge is reached first, the y and z edges later through the corner sphere: the
         // contact point is the sphere's centre at the earliest time.
         hit = Sweep(new Vector3(3, 2, 3), new Vector3(0, 1.2f, 0.5f), out t);
-        Near((11.6 - System.Math.Sqrt(3.65)) / 13.78, t);
-        Near(3 - 3 * (11.6 - System.Math.Sqrt(3.65)) / 13.78, hit.pointOfColllision.x);
+        double first = (11.6 - System.Math.Sqrt(3.65)) / 13.78;
+        Near(first, t);
+        Near(3 - 3 * first, hit.pointOfColllision.x);
     }
 
     [Fact]
