@@ -10,9 +10,7 @@ public class DetectingSphereAndPlane : MonoBehaviour
 	/// </summary>
 	static Fix64 plane_distance(VecFixed3 plane_normal, VecFixed3 planePoint, VecFixed3 point)
 	{
-		VecFixed3 one = plane_normal;
-		VecFixed3 onto = point - planePoint;
-		return one.dotProductValue(onto);
+		return plane_normal.dotProductValue(point - planePoint);
 	}
 
 	/// <summary>

@@ -36,7 +36,7 @@ public class GoToGame : MonoBehaviour
     {
         if (!SceneData.AIMatch)
         {
-            Gartebex.SaveGame(new System.Action(OnSaveGameCallback));
+            Gartebex.SaveGame(OnSaveGameCallback);
         }
         else
         {

@@ -563,7 +563,7 @@ public class Player : LockStepObject {
 			Debug.Log ("AI-HIT s:" + speed + " a:" + accuracy + " e: " + gPos);
 
 			// Opponent Player 
-			Fix64 freqFactor = zPos - ((Fix64)ball.GetComponent<NTransform>().getPosition().z);
+			Fix64 freqFactor = zPos - ball.GetComponent<NTransform>().getPosition().z;
 			// Cross-court angle grows with the lateral distance from the ball to the target z.
 			return match.maxCrossCourtAngle*freqFactor / (ball.HitDistanceRatio() * match.courtWidth); 
 		}
@@ -668,7 +668,7 @@ public class Player : LockStepObject {
 			else {
 
 				Debug.Log ("Perfect Touch Perfect Ball " + jump + " " + freqFactor);
-				accuracy = Match.randomizer.Next(85, (int)(100)) / ((Fix64)100);
+				accuracy = Match.randomizer.Next(85, 100) / ((Fix64)100);
 				speed = (Fix64) 3 * Fix64.Half;
 			}
 

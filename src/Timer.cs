@@ -32,6 +32,6 @@ public class Timer : MonoBehaviour
 
     void UpdateText(string newValue)
     {
-        gameObject.GetComponent<UnityEngine.UI.Text>().text = newValue.ToString();
+        gameObject.GetComponent<UnityEngine.UI.Text>().text = newValue;
     }
 }
