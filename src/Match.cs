@@ -121,9 +121,9 @@ public class Match : CollisionDetector {
 			randomizer = new Randomizer(seed);
 			Debug.Log("Randomizer Seed : " + seed);
 		} else {
-			int tmpVal = (int) Mathf.FloorToInt(Random.value * 100000);
-			randomizer = new Randomizer(tmpVal);
-			Debug.Log("Randomizer Seed : " + tmpVal);
+			int seed = Mathf.FloorToInt(Random.value * 100000);
+			randomizer = new Randomizer(seed);
+			Debug.Log("Randomizer Seed : " + seed);
 		}
 
 
@@ -388,7 +388,6 @@ public class Match : CollisionDetector {
 		// The ball's half scale is added, so a ball scale of 0.2 gives a height of 0.1 + 0.1 =
 		// 0.2.
 		collisionHeight = innerCollisionHeight + ball.GetComponent<NTransform>().getLocalScale().x * Fix64.Half;
-		Fix64 pi = Fix64.Atan2(Fix64.One, Fix64.One);
 
 		ball.Init();
 		server.Init();

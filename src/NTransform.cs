@@ -165,8 +165,8 @@ using UnityEngine;
         // Each axis with a normal component of 1 goes back to oldPosition and each axis with 0
         // keeps its current value; for example, normal (0,1,0) resets only y, and components
         // between 0 and 1 blend the two positions.
-        VecFixed3 one = normal.Abs();
-        this.MoveTo(this.oldPosition.Dot(one) + this.position.Dot(VecFixed3.one - one), false);
+        VecFixed3 rollbackAxes = normal.Abs();
+        this.MoveTo(this.oldPosition.Dot(rollbackAxes) + this.position.Dot(VecFixed3.one - rollbackAxes), false);
     }
 
     /// <summary>
