@@ -69,8 +69,8 @@ public class TennisBall : LockStepObject
 	public static Fix64 CYCLES = (Fix64)50;
 
 	private static Fix64 ZERO = Fix64.Zero;
-	private static Fix64 HALF = Fix64.One / (Fix64)2;
-	private static Fix64 THREEQUARTERS = (Fix64)3 / (Fix64)4;
+	private static Fix64 HALF = Fix64.Half;
+	private static Fix64 THREEQUARTERS = Fix64.ThreeQuarters;
 	private static Fix64 ONE = Fix64.One;
 	private Fix64 bounceHeight = ZERO;
 
